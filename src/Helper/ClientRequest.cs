@@ -65,32 +65,32 @@ namespace domain.client.Helper
             this.errores = new List<ClientResponse.ErrorClientResponse>();
             try
             {
-                foreach (var it in this.petitions)
+                foreach (var petition in this.petitions)
                 {
                     var dBRequest = new data.sql.v1.DB.DBRequest();
-                    dBRequest.token = it.token;
-                    dBRequest.table = it.table;
-                    dBRequest.type = it.type;
-                    dBRequest.condition = it.condition;
-                    dBRequest.transaction = it.transaction;                    
+                    dBRequest.token = petition.token;
+                    dBRequest.table = petition.table;
+                    dBRequest.type = petition.type;
+                    dBRequest.condition = petition.condition;
+                    dBRequest.transaction = petition.transaction;                    
                     dBRequest.UserNameSession = dataSQL.UserNameSession;
                     dBRequest.UserPwdSession = dataSQL.UserPwdSession;
-                    foreach (Petition.ItemPetition ip in it.items)
+                    foreach (Petition.ItemPetition item in petition.items)
                     {
                         data.sql.v1.DB.DBRequest.ItemDBAction itemDBAction = new data.sql.v1.DB.DBRequest.ItemDBAction();
-                        if (ip.action != null && ip.action.name.Length != 0)
+                        if (item.action != null && item.action.name.Length != 0)
                         {
-                            itemDBAction.name = ip.action.name;
-                            foreach (var eip in ip.action.args)
+                            itemDBAction.name = item.action.name;
+                            foreach (var arg in item.action.args)
                             {
-                                itemDBAction.args.Add(new data.sql.v1.DB.DBRequest.ItemDBRequest() { name = eip.name, value = eip.value, type = eip.type });
+                                itemDBAction.args.Add(new data.sql.v1.DB.DBRequest.ItemDBRequest() { name = arg.name, value = arg.value, type = arg.type });
                             }
                         }
-                        dBRequest.add_item(ip.name, ip.value,ip.type, itemDBAction);
+                        dBRequest.add_item(item.name, item.value,item.type, itemDBAction);
                     }
-                    if (it.filters != null) {
-                        foreach (var it_grid in it.filters) {
-                            dBRequest.add_filter(it_grid.name, it_grid.value, it_grid.type);
+                    if (petition.filters != null) {
+                        foreach (var filter in petition.filters) {
+                            dBRequest.add_filter(filter.name, filter.value, filter.type);
                         }
                     }
                     dataSQL.dBRequests.Add(dBRequest);
@@ -101,18 +101,18 @@ namespace domain.client.Helper
             {
                 this.errores.Add(new ClientResponse.ErrorClientResponse() { origin = "CL",message=e.Message, type = "DB", token=""});
             }
-            foreach (var e in dataSQL.Errors) { this.errores.Add(new ClientResponse.ErrorClientResponse() { origin = "DB", message = e, type = "DB",token="" }); }
-            foreach (var rerquest in dbResponses) {
+            foreach (var _msg in dataSQL.Errors) { this.errores.Add(new ClientResponse.ErrorClientResponse() { origin = "DB", message = _msg, type = "DB",token="" }); }
+            foreach (var dbResponse in dbResponses) {
                 var _err = new List<ClientResponse.ErrorClientResponse>();
                 var _tmpClientResponse = new ClientResponse();
-                foreach (var _msg in rerquest.Errors) {
-                    _err.Add(new ClientResponse.ErrorClientResponse() { origin = "DB", message = _msg, type = "DB", token=rerquest.token });
-                    this.errores.Add(new ClientResponse.ErrorClientResponse() { origin = "DB", message = _msg, type = "DB", token=rerquest.token });
+                foreach (var _msg in dbResponse.Errors) {
+                    _err.Add(new ClientResponse.ErrorClientResponse() { origin = "DB", message = _msg, type = "DB", token=dbResponse.token });
+                    this.errores.Add(new ClientResponse.ErrorClientResponse() { origin = "DB", message = _msg, type = "DB", token=dbResponse.token });
                 }
-                _tmpClientResponse = new ClientResponse() { token = rerquest.token, startTime = rerquest.startTime, endTime = rerquest.endTime,result = rerquest.result, rows = rerquest.result.rows, cols = rerquest.result.cols, rowsCount = rerquest.result.rowsCount, errors = _err,serverName=dataSQL.ServerName,databaseName = dataSQL.DatabaseName,userName = dataSQL.UserName};
-                foreach (var ipd in rerquest.requestOrigin.items)
+                _tmpClientResponse = new ClientResponse() { token = dbResponse.token, startTime = dbResponse.startTime, endTime = dbResponse.endTime,result = dbResponse.result, rows = dbResponse.result.rows, cols = dbResponse.result.cols, rowsCount = dbResponse.result.rowsCount, errors = _err,serverName=dataSQL.ServerName,databaseName = dataSQL.DatabaseName,userName = dataSQL.UserName};
+                foreach (var item in dbResponse.requestOrigin.items)
                 {
-                    _tmpClientResponse.items.Add(new Petition.ItemPetition() { name = ipd.originalName, value = ipd.value });
+                    _tmpClientResponse.items.Add(new Petition.ItemPetition() { name = item.originalName, value = item.value });
                 }
                 clientResponse.Add(_tmpClientResponse);
             }
