@@ -104,12 +104,11 @@ namespace domain.client.Helper
             foreach (var _msg in dataSQL.Errors) { this.errores.Add(new ClientResponse.ErrorClientResponse() { origin = "DB", message = _msg, type = "DB",token="" }); }
             foreach (var dbResponse in dbResponses) {
                 var _err = new List<ClientResponse.ErrorClientResponse>();
-                var _tmpClientResponse = new ClientResponse();
                 foreach (var _msg in dbResponse.Errors) {
                     _err.Add(new ClientResponse.ErrorClientResponse() { origin = "DB", message = _msg, type = "DB", token=dbResponse.token });
                     this.errores.Add(new ClientResponse.ErrorClientResponse() { origin = "DB", message = _msg, type = "DB", token=dbResponse.token });
                 }
-                _tmpClientResponse = new ClientResponse() { token = dbResponse.token, startTime = dbResponse.startTime, endTime = dbResponse.endTime,result = dbResponse.result, rows = dbResponse.result.rows, cols = dbResponse.result.cols, rowsCount = dbResponse.result.rowsCount, errors = _err,serverName=dataSQL.ServerName,databaseName = dataSQL.DatabaseName,userName = dataSQL.UserName};
+                var _tmpClientResponse = new ClientResponse() { token = dbResponse.token, startTime = dbResponse.startTime, endTime = dbResponse.endTime,result = dbResponse.result, rows = dbResponse.result.rows, cols = dbResponse.result.cols, rowsCount = dbResponse.result.rowsCount, errors = _err,serverName=dataSQL.ServerName,databaseName = dataSQL.DatabaseName,userName = dataSQL.UserName};
                 foreach (var item in dbResponse.requestOrigin.items)
                 {
                     _tmpClientResponse.items.Add(new Petition.ItemPetition() { name = item.originalName, value = item.value });
