@@ -72,11 +72,11 @@ namespace domain.client
                 List<string> columns = new List<string>();
                 int column_index = 0;
                 bool first = true;
-                foreach (var cell in workSheet.Rows())
+                foreach (var row in workSheet.Rows())
                 {
                     if (first)
                     {
-                        foreach (var column in cell.Cells()) { columns.Add((column.Value + "")); }
+                        foreach (var column in row.Cells()) { columns.Add((column.Value + "")); }
                         first = false;
                     }
                     else {
@@ -85,7 +85,7 @@ namespace domain.client
                         foreach (var column in columns)
                         {
                             column_index++;
-                            item.Add(column.Trim(), (cell.Cell(column_index).Value + ""));
+                            item.Add(column.Trim(), (row.Cell(column_index).Value + ""));
                         }
                         items.Add(item);
                     }
