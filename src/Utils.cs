@@ -91,8 +91,7 @@ namespace domain.client
                     }
                 }
             }
-            catch (Exception e) {
-                var message = e.Message;
+            catch (Exception) {
             }
             return items;
         }
