@@ -144,6 +144,7 @@ namespace domain.client
             Dictionary<string, object> data = new Dictionary<string, object>();
             foreach (var key in System.Web.HttpContext.Current.Session)
             {
+                if (key.ToString() == "SESSION_PWD") { continue; }
                 data.Add(key.ToString(), System.Web.HttpContext.Current.Session[key.ToString()]);
             }
             string json = Newtonsoft.Json.JsonConvert.SerializeObject(data);

@@ -35,11 +35,12 @@ public class CookieTests
     }
 
     [Fact]
-    public void SetValueOfCookieBase_WritesTheSessionValues()
+    public void SetValueOfCookieBase_WritesTheSessionValuesButThePassword()
     {
         var context = Host.NewRequest();
         context.Session["SESSION_ID"] = "ana";
         context.Session["SESSION_MACHINE_ID"] = "pc1";
+        context.Session["SESSION_PWD"] = "clave";
         Utils.SetValueOfCookieBase();
         var data = AppToken(context);
         Assert.Equal(2, data.Count);
