@@ -76,7 +76,7 @@ namespace domain.client
                 {
                     if (first)
                     {
-                        foreach (var column in row.Cells()) { columns.Add((column.Value + "")); }
+                        foreach (var column in row.Cells(1, row.LastCellUsed().Address.ColumnNumber)) { columns.Add((column.Value + "")); }
                         first = false;
                     }
                     else {
@@ -92,6 +92,7 @@ namespace domain.client
                 }
             }
             catch (Exception) {
+                throw;
             }
             return items;
         }

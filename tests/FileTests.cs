@@ -55,22 +55,29 @@ public class FileTests
         Assert.Equal(content, Utils.GetFileBytesFromBD(Store("bytes.bin", content)));
     }
 
-    [Fact]
-    public void ReadExcelFromDB_GivesARowPerLineUnderTheHeader()
+    private static string StoreSheet(params object[][] rows)
     {
         var stream = new MemoryStream();
         using (var workbook = new XLWorkbook())
         {
             var sheet = workbook.AddWorksheet("Hoja1");
-            sheet.Cell(1, 1).Value = "NOMBRE ";
-            sheet.Cell(1, 2).Value = "EDAD";
-            sheet.Cell(2, 1).Value = "Ana";
-            sheet.Cell(2, 2).Value = 30;
-            sheet.Cell(3, 1).Value = "Luis";
-            sheet.Cell(3, 2).Value = 41;
+            for (int r = 0; r < rows.Length; r++)
+            {
+                for (int c = 0; c < rows[r].Length; c++) { if (rows[r][c] != null) { sheet.Cell(r + 1, c + 1).Value = rows[r][c]; } }
+            }
             workbook.SaveAs(stream);
         }
-        var rows = Utils.ReadExcelFromDB(Store("datos.xlsx", stream.ToArray()));
+        return Store("datos.xlsx", stream.ToArray());
+    }
+
+    [Fact]
+    public void ReadExcelFromDB_GivesARowPerLineUnderTheHeader_KeepsAHeaderlessColumn_AndFailsOnADuplicateHeader()
+    {
+        var rows = Utils.ReadExcelFromDB(StoreSheet(new object[] { "NOMBRE ", "EDAD" }, new object[] { "Ana", 30 }, new object[] { "Luis", 41 }));
         Assert.Equal(new[] { "Ana|30", "Luis|41" }, rows.Select(r => r["NOMBRE"] + "|" + r["EDAD"]));
+        var row = Assert.Single(Utils.ReadExcelFromDB(StoreSheet(new object[] { "A", null, "C" }, new object[] { "a", "b", "c" })));
+        Assert.Equal(new[] { "a", "b", "c" }, new[] { row["A"], row[""], row["C"] });
+        string code = StoreSheet(new object[] { "NOMBRE", "NOMBRE" }, new object[] { "Ana", "Luis" });
+        Assert.Throws<ArgumentException>(() => Utils.ReadExcelFromDB(code));
     }
 }
