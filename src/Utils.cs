@@ -68,26 +68,30 @@ namespace domain.client
             List<Dictionary<string, object>> items = new List<Dictionary<string, object>>();
             try
             {
-                IXLWorksheet workSheet = new XLWorkbook(new MemoryStream(GetFileBytesFromBD(CodigoArchivo))).Worksheet(1);
-                List<string> columns = new List<string>();
-                int column_index = 0;
-                bool first = true;
-                foreach (var row in workSheet.Rows())
+                using (var stream = new MemoryStream(GetFileBytesFromBD(CodigoArchivo)))
+                using (var workbook = new XLWorkbook(stream))
                 {
-                    if (first)
+                    IXLWorksheet workSheet = workbook.Worksheet(1);
+                    List<string> columns = new List<string>();
+                    int column_index = 0;
+                    bool first = true;
+                    foreach (var row in workSheet.Rows())
                     {
-                        foreach (var column in row.Cells(1, row.LastCellUsed().Address.ColumnNumber)) { columns.Add((column.Value + "")); }
-                        first = false;
-                    }
-                    else {
-                        var item = new Dictionary<string, object>();
-                        column_index = 0;
-                        foreach (var column in columns)
+                        if (first)
                         {
-                            column_index++;
-                            item.Add(column.Trim(), (row.Cell(column_index).Value + ""));
+                            foreach (var column in row.Cells(1, row.LastCellUsed().Address.ColumnNumber)) { columns.Add((column.Value + "")); }
+                            first = false;
                         }
-                        items.Add(item);
+                        else {
+                            var item = new Dictionary<string, object>();
+                            column_index = 0;
+                            foreach (var column in columns)
+                            {
+                                column_index++;
+                                item.Add(column.Trim(), (row.Cell(column_index).Value + ""));
+                            }
+                            items.Add(item);
+                        }
                     }
                 }
             }
